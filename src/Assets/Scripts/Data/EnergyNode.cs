@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable]
+public class EnergyNode {
+    public string nodeID;
+	public Vector3 position;
+}

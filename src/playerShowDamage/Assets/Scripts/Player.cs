@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class Player {
+	public int connectionId;
+	public GameObject avatar;
+	public bool isActive;
+}
