@@ -159,8 +159,7 @@ namespace UnityEngine.Networking
                     }
                 }
             }
-            catch (SocketException) { }
-            catch (ObjectDisposedException) { }
+            catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException) { }
         }
 
         static int Open(TcpClient tcp, int host, int gen)
