@@ -25,11 +25,7 @@ namespace UnityEngine
             foreach (Object o in toDestroy.ToArray())
             {
                 if (o.destroyed) continue;
-                if (o is GameObject g)
-                {
-                    g.transform.SetParent(null, false);
-                    Engine.roots.Remove(g.transform);
-                }
+                if (o is GameObject g) g.transform.Detach();
                 else if (o is Component c) c.gameObject.components.Remove(c);
                 o.MarkDestroyed();
             }

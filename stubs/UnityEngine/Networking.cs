@@ -37,15 +37,9 @@ namespace UnityEngine.Networking
     {
         const byte Ok = 0, WrongConnection = 2, Timeout = 6;
 
-        class Connection
-        {
-            public int host;
-            public TcpClient tcp;
-        }
-
         static readonly object gate = new object();
         static readonly List<(int port, TcpListener listener)> hosts = new List<(int, TcpListener)>();
-        static readonly Dictionary<int, Connection> connections = new Dictionary<int, Connection>();
+        static readonly Dictionary<int, TcpClient> connections = new Dictionary<int, TcpClient>();
         static readonly ConcurrentQueue<(NetworkEventType type, int host, int connection, byte[] data)> events = new ConcurrentQueue<(NetworkEventType, int, int, byte[])>();
         static int nextConnection = 1, generation;
 
@@ -95,7 +89,7 @@ namespace UnityEngine.Networking
 
         public static bool Send(int hostId, int connectionId, int channelId, byte[] buffer, int size, out byte error)
         {
-            Connection c;
+            TcpClient c;
             lock (gate) connections.TryGetValue(connectionId, out c);
             error = WrongConnection;
             if (c == null) return false;
@@ -104,7 +98,7 @@ namespace UnityEngine.Networking
             Array.Copy(buffer, 0, frame, 4, size);
             try
             {
-                lock (c) c.tcp.GetStream().Write(frame, 0, frame.Length);
+                lock (c) c.GetStream().Write(frame, 0, frame.Length);
             }
             catch (Exception e) when (e is System.IO.IOException || e is InvalidOperationException || e is ObjectDisposedException)
             {
@@ -137,7 +131,7 @@ namespace UnityEngine.Networking
             {
                 generation++;
                 foreach ((int port, TcpListener listener) h in hosts) h.listener?.Stop();
-                foreach (Connection c in connections.Values) c.tcp.Close();
+                foreach (TcpClient c in connections.Values) c.Close();
                 hosts.Clear();
                 connections.Clear();
                 events.Clear();
@@ -166,7 +160,7 @@ namespace UnityEngine.Networking
         {
             tcp.NoDelay = true;
             int id = nextConnection++;
-            connections[id] = new Connection { host = host, tcp = tcp };
+            connections[id] = tcp;
             events.Enqueue((NetworkEventType.ConnectEvent, host, id, null));
             new Thread(() => Read(tcp, host, id, gen)) { IsBackground = true }.Start();
             return id;

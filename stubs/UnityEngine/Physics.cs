@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     [Flags]
-    public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezePosition = 14 }
+    public enum RigidbodyConstraints { None = 0, FreezePosition = 14 }
 
     public class Rigidbody : Component
     {

@@ -53,8 +53,7 @@ namespace UnityEngine
         {
             Vector3 p = position;
             Quaternion r = rotation;
-            if (parentTransform == null) Engine.roots.Remove(this);
-            else parentTransform.children.Remove(this);
+            Detach();
             parentTransform = newParent;
             if (newParent == null) Engine.roots.Add(this);
             else newParent.children.Add(this);
@@ -63,6 +62,12 @@ namespace UnityEngine
                 position = p;
                 rotation = r;
             }
+        }
+
+        internal void Detach()
+        {
+            if (parentTransform == null) Engine.roots.Remove(this);
+            else parentTransform.children.Remove(this);
         }
     }
 }

@@ -102,18 +102,9 @@ public class ServerTests : IDisposable
     public void HealthScoreMaxBloodAndLearntSkills()
     {
         Wire a = Join(), b = Join();
-        a.Send("Player Attack|2|30");
-        Assert.NotNull(b.WaitFor("Player Chenge Health|2|70"));
-        b.Send("Player Heal|55");
-        Assert.NotNull(a.WaitFor("Player Chenge Health|2|55"));
-        b.Send("Player Score|5");
-        Assert.NotNull(a.WaitFor("Player Chenge Score|2|5"));
-        b.Send("Change Max Blood|140");
-        Assert.NotNull(a.WaitFor("Player Chenge MaxBlood|2|140"));
-        b.Send("Learn Skill|1|2");
-        Assert.NotNull(a.WaitFor("Player Change Skin|2|200000|"));
-        b.Send("Learn Skill|3|3");
-        Assert.NotNull(a.WaitFor("Player Change Skin|2|203000|"));
+        Relays(b, a, "Player Attack|2|30", "Player Chenge Health|2|70", "Player Heal|55", "Player Chenge Health|2|55",
+            "Player Score|5", "Player Chenge Score|2|5", "Change Max Blood|140", "Player Chenge MaxBlood|2|140",
+            "Learn Skill|1|2", "Player Change Skin|2|200000|", "Learn Skill|3|3", "Player Change Skin|2|203000|");
         Assert.Equal(new[] { "140", "55", "203000", "5" }, Entry(Join().Seen[0], 2).Skip(5).Take(4));
     }
 
@@ -121,19 +112,18 @@ public class ServerTests : IDisposable
     public void SkillRelays()
     {
         Wire a = Join(), b = Join();
-        string[,] relays =
+        Relays(b, a, "Skill Hook|1%2%30", "Player Skill Hook|2|1%2%30", "Skill Smoke|3%4", "Player Skill Smoke|2|3%4",
+            "Skill Bleed|1%2", "Player Skill Bleed|1%2", "Skill Slow|1", "Player Skill Slow|1",
+            "Skill Stealth", "Player Skill Stealth|2", "Stop Stealth", "Player Stop Stealth|2");
+    }
+
+    // Each message sent by one player, and what the other then gets.
+    static void Relays(Wire from, Wire to, params string[] pairs)
+    {
+        for (int i = 0; i < pairs.Length; i += 2)
         {
-            { "Skill Hook|1%2%30", "Player Skill Hook|2|1%2%30" },
-            { "Skill Smoke|3%4", "Player Skill Smoke|2|3%4" },
-            { "Skill Bleed|1%2", "Player Skill Bleed|1%2" },
-            { "Skill Slow|1", "Player Skill Slow|1" },
-            { "Skill Stealth", "Player Skill Stealth|2" },
-            { "Stop Stealth", "Player Stop Stealth|2" },
-        };
-        for (int i = 0; i < relays.GetLength(0); i++)
-        {
-            b.Send(relays[i, 0]);
-            Assert.NotNull(a.WaitFor(m => m == relays[i, 1]));
+            from.Send(pairs[i]);
+            Assert.Equal(pairs[i + 1], to.WaitFor(m => m == pairs[i + 1]));
         }
     }
 
