@@ -248,12 +248,13 @@ public class PlayingTests : ClientSide
     public void Bumping()
     {
         Join(az: 40);
-        Host.Apply("mouse 400 500");
+        Host.Apply("click");
         Assert.NotNull(server.WaitFor("Player Attack|2|10", 50));
         float hit = bob.transform.position.z;
         Loop.Frames(5);
         Assert.True(bob.transform.position.z < hit);
         server.Send("Player Change Skin|2|010000|");
+        Host.Apply("mouse 400 500");
         Assert.NotNull(server.WaitFor("Player Attack|2|15", 100));
         server.Send("Players Position Rotation|1%0%0%0|2%0%40%180");
         Assert.Equal("Player Attack|2|10", server.WaitFor(m => m.StartsWith("Player Attack|2|"), 100));

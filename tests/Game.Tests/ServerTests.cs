@@ -136,8 +136,9 @@ public class ServerTests : IDisposable
     public void Energy()
     {
         Wire a = Join();
-        Vector3 red = server.rEnergySpawnPoint[0];
-        Assert.NotNull(a.WaitFor("Instantiate Energy|r-", 100));
+        Assert.True(Loop.Until(() => server.redEnergyNodesArea[0].energyNodes.Count == 1, 100));
+        Vector3[] centres = { server.rEnergySpawnPoint[0], server.bEnergySpawnPoint[0], server.yEnergySpawnPoint[0] };
+        Assert.NotNull(a.WaitFor("Instantiate Energy|r-"));
         Dictionary<char, string[]> first = Nodes(a.Seen).ToDictionary(n => n[0][0]);
         Assert.Equal("nogprbyu", string.Concat(first.Keys));
         float[] area = { -300, -300, 300, 300, 400, -100, 600, 100, -600, -100, -400, 100, -100, 400, 100, 600 };
@@ -148,9 +149,8 @@ public class ServerTests : IDisposable
             Assert.InRange(F(n[2]), area[4 * i + 1], area[4 * i + 3]);
         }
         Assert.InRange(F(first['u'][2]), -600, -400);
-        Vector3[] centres = { red, server.bEnergySpawnPoint[0], server.yEnergySpawnPoint[0] };
         for (int i = 0; i < 3; i++)
-            Assert.InRange(Vector3.Distance(new Vector3(F(first["rby"[i]][1]), 0, F(first["rby"[i]][2])), centres[i]), 0, 310);
+            Assert.InRange(Vector3.Distance(new Vector3(F(first["rby"[i]][1]), 0, F(first["rby"[i]][2])), centres[i]), 0, 304);
 
         Loop.Frames(700);
         List<string[]> all = Nodes(a.Drain()).ToList();
