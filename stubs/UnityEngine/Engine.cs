@@ -41,6 +41,7 @@ namespace UnityEngine
             frame = 0;
             Input.down.Clear();
             Input.mousePosition = new Vector3(0, 0, 0);
+            Physics.touching.Clear();
             Networking.NetworkTransport.Reset();
         }
 

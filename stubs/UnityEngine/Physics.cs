@@ -45,8 +45,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        const float StepTime = 0.02f;
-        static HashSet<(SphereCollider, SphereCollider)> touching = new HashSet<(SphereCollider, SphereCollider)>();
+        internal static HashSet<(SphereCollider, SphereCollider)> touching = new HashSet<(SphereCollider, SphereCollider)>();
 
         internal static void Step()
         {
@@ -55,7 +54,7 @@ namespace UnityEngine
             {
                 Rigidbody body = g.GetComponent<Rigidbody>();
                 if (body != null && (body.constraints & RigidbodyConstraints.FreezePosition) != RigidbodyConstraints.FreezePosition)
-                    g.transform.position = g.transform.position + body.velocity * StepTime;
+                    g.transform.position = g.transform.position + body.velocity * Time.deltaTime;
                 foreach (Component c in g.components)
                     if (c is SphereCollider s) colliders.Add(s);
             }
