@@ -10,8 +10,15 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        public Vector3 velocity;
+        Vector3 current;
         public RigidbodyConstraints constraints;
+
+        // As in Unity, a velocity that is not a number is refused and the body keeps the one it had.
+        public Vector3 velocity
+        {
+            get { return current; }
+            set { if (!float.IsNaN(value.x) && !float.IsNaN(value.y) && !float.IsNaN(value.z)) current = value; }
+        }
 
         public Vector3 GetPointVelocity(Vector3 worldPoint) { return velocity; }
     }

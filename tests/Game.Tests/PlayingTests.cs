@@ -181,6 +181,19 @@ public class PlayingTests : ClientSide
         Assert.True(Loop.Until(() => bob.GetComponent<Rigidbody>().velocity.z > 300, 3));
     }
 
+    // Cast at the player's own feet, the smoke's pull has no direction: the body keeps its velocity and Bob steers on.
+    [Fact]
+    public void CastingSmokeUnderThePlayer()
+    {
+        Join(ax: 200);
+        Host.Apply("key 3");
+        Host.Apply("click");
+        Assert.NotNull(server.WaitFor("Skill Smoke|0%0"));
+        Loop.Frames(6);
+        Host.Apply("mouse 600 300");
+        Assert.True(Loop.Until(() => bob.transform.position.x > 20, 40));
+    }
+
     [Fact]
     public void CastingBleed()
     {
