@@ -11,7 +11,7 @@ public static class Host
         switch (words[0])
         {
             case "connect":
-                client.playerNameInput.text = line.Trim().Substring("connect ".Length);
+                client.playerNameInput.text = words.Length > 1 ? line.Trim().Substring("connect ".Length) : "";
                 client.Connect();
                 break;
             case "mouse":

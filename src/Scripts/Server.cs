@@ -52,6 +52,7 @@ public class Server : MonoBehaviour
     void Start()
     {
         NetworkTransport.Init();
+        System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
 
         ConnectionConfig config = new ConnectionConfig();
         reliableChannel = config.AddChannel(QosType.Reliable);
@@ -94,7 +95,7 @@ public class Server : MonoBehaviour
                     break;
                 case NetworkEventType.ConnectEvent:
                     print("Player " + connectionID + "has connected");
-                    OnConnection(connectionID);
+                    OnConnection(recHostID, connectionID);
                     break;
                 case NetworkEventType.DataEvent:
                     string msg = System.Text.Encoding.Unicode.GetString(recBuffer, 0, dataSize);
@@ -494,10 +495,11 @@ public class Server : MonoBehaviour
         }
     }
 
-    private void OnConnection(int cnnId)
+    private void OnConnection(int hostId, int cnnId)
     {
         //Add Client
         ServerClient client = new ServerClient();
+        client.hostId = hostId;
         client.connectionId = cnnId;
         client.playerName = "unknow";
         client.max_blood = 100;
@@ -804,6 +806,9 @@ public class Server : MonoBehaviour
     {
         int target = int.Parse(data[1]);
 
+        if (clients.Find(x => x.connectionId == target) == null)
+            return;
+
         clients.Find(x => x.connectionId == target).blood -= double.Parse(data[2]);
 
         double h = clients.Find(x => x.connectionId == target).blood;
@@ -969,7 +974,7 @@ public class Server : MonoBehaviour
 
         foreach (ServerClient sc in c)
         {
-            NetworkTransport.Send(webHostID, sc.connectionId, channelId, msg, message.Length * 2, out error);
+            NetworkTransport.Send(sc.hostId, sc.connectionId, channelId, msg, message.Length * 2, out error);
         }
     }
     #endregion

@@ -1,5 +1,6 @@
 // The client's jobs, through the client scene that examples/Play builds, with the test as the server.
 using System;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -56,6 +57,25 @@ public class ClientTests : ClientSide
         Tell("Players Position Rotation|2%500%0%0", () => !ann.activeSelf);
         Tell("Players Position Rotation|2%200%0%0", () => ann.activeSelf);
         Assert.Equal(new Vector3(200, 0, 0), ann.transform.position);
+    }
+
+    [Fact]
+    public void SteeringUnderACommaLocale()
+    {
+        CultureInfo before = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Join();
+            Host.Apply("mouse 600 300");
+            Loop.Frames(20);
+            Host.Apply("key 2");
+            Host.Apply("click");
+            string[] hook = server.WaitFor("Skill Hook|").Split('|', '%');
+            Assert.InRange(float.Parse(hook[1], CultureInfo.InvariantCulture), 1, bob.transform.position.x);
+            Tell("Players Position Rotation|2%30.5%60.25%45", () => Vector3.Distance(ann.transform.position, new Vector3(30.5f, 0, 60.25f)) < 0.01f);
+        }
+        finally { CultureInfo.CurrentCulture = before; }
     }
 
     [Fact]

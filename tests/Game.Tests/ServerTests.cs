@@ -99,6 +99,21 @@ public class ServerTests : IDisposable
     }
 
     [Fact]
+    public void MovementUnderACommaLocale()
+    {
+        CultureInfo before = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Engine.Reset();
+            Scenes.ServerScene().GetComponent<Server>().port = port;
+            Engine.Step();
+            Movement();
+        }
+        finally { CultureInfo.CurrentCulture = before; }
+    }
+
+    [Fact]
     public void HealthScoreMaxBloodAndLearntSkills()
     {
         Wire a = Join(), b = Join();

@@ -2,6 +2,7 @@ using UnityEngine;
 
 [System.Serializable]
 public class ServerClient {
+	public int hostId;
 	public int connectionId;
 	public string playerName;
 	public Vector3 position;

@@ -55,6 +55,9 @@ public class Skill07_Bleed : MonoBehaviour {
     }
         
     public void interrupt_skill () {
+        if (check_get_target) {
+            gameObject.transform.FindChild("Health/Background/Foreground").gameObject.GetComponent<UnityEngine.UI.Image>().color = new Color(0f,1f,1f,1f);
+        }
         check_get_target = false;
     }
 

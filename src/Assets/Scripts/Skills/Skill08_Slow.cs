@@ -46,6 +46,15 @@ public class Skill08_Slow : MonoBehaviour {
     }
         
     public void interrupt_skill () {
+        if (check_get_target) {
+            gameObject.transform.FindChild("Health/Background/Foreground").gameObject.GetComponent<UnityEngine.UI.Image>().color = new Color(0f,1f,1f,1f);
+
+            if(GetComponent<PlayerController>().isLocalPlayer){
+                PlayerBaseValue pbv = GetComponent<PlayerBaseValue>();
+                pbv.change_speed(pbv.get_move_speed()*2);
+                pbv.change_rota(pbv.get_rota_speed()*2);
+            }
+        }
         check_get_target = false;
     }
 

@@ -47,6 +47,7 @@ public class Client : MonoBehaviour {
 			playerName = playerNameInput.text;
 
 			NetworkTransport.Init ();
+			System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
 			ConnectionConfig cc = new ConnectionConfig ();
 
 			reliableChannel = cc.AddChannel (QosType.Reliable);
