@@ -59,7 +59,7 @@ public class PlayerSkillController : MonoBehaviour {
                         }
 
                         Client client = GameObject.Find("Client").GetComponent<Client>();
-                        client.CommandSkill01(gameObject.transform.position, gameObject.transform.rotation);
+                        client.CommandSkillHook(gameObject.transform.position, gameObject.transform.rotation);
                         GetComponent<PlayerBaseValue>().add_skill_enegy(0, 0);
                         break;
                     // Skill 3
@@ -69,7 +69,7 @@ public class PlayerSkillController : MonoBehaviour {
                         }
 
                         Client client2 = GameObject.Find("Client").GetComponent<Client>();
-                        client2.CommandSkill02(gameObject.transform.position);
+                        client2.CommandSkillSmoke(gameObject.transform.position);
                         GetComponent<PlayerBaseValue>().add_skill_enegy(0, 0);
                         gameObject.GetComponent<Skill03_Smoke>().start_skill();
                         break;
@@ -93,7 +93,7 @@ public class PlayerSkillController : MonoBehaviour {
                         }
                         GetComponent<PlayerBaseValue>().add_skill_enegy(1, 0);
                         Client client4 = GameObject.Find("Client").GetComponent<Client>();
-                        client4.CommandSkill05();
+                        client4.CommandSkillStealth();
                         break;
                     case 13:
                         if (GetComponent<PlayerBaseValue>().get_skill_enegy(2)>=100) {

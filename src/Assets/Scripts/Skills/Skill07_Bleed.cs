@@ -51,7 +51,7 @@ public class Skill07_Bleed : MonoBehaviour {
             }
         }
         Client client = GameObject.Find("Client").GetComponent<Client>();
-        client.CommandSkill03(target_list);
+        client.CommandSkillBleed(target_list);
     }
         
     public void interrupt_skill () {

@@ -42,7 +42,7 @@ public class Skill08_Slow : MonoBehaviour {
             }
         }
         Client client = GameObject.Find("Client").GetComponent<Client>();
-        client.CommandSkill04(target_list);
+        client.CommandSkillSlow(target_list);
     }
         
     public void interrupt_skill () {

@@ -37,7 +37,7 @@ public class Skill09_Stealth : MonoBehaviour {
     public void interrupt_skill () {
         if (check_use_skill) {
             Client client = GameObject.Find("Client").GetComponent<Client>();
-            client.CommandStopSkill05();
+            client.CommandStopStealth();
         }
         check_use_skill = false;
     }

@@ -244,21 +244,21 @@ public class Client : MonoBehaviour {
 		Send (m, reliableChannel);
 	}
 
-	public void CommandSkill01(Vector3 playerPosition, Quaternion playerRotation)
+	public void CommandSkillHook(Vector3 playerPosition, Quaternion playerRotation)
 	{
 		string m = "Skill Hook|";
 
 		m += playerPosition.x.ToString () + '%' + playerPosition.z.ToString () + '%' + playerRotation.eulerAngles.y.ToString ();
 		Send (m, reliableChannel);
 	}
-	public void CommandSkill02(Vector3 playerPosition)
+	public void CommandSkillSmoke(Vector3 playerPosition)
 	{
 		string m = "Skill Smoke|";
 
 		m += playerPosition.x.ToString () + '%' + playerPosition.z.ToString ();
 		Send (m, reliableChannel);
 	}
-	public void CommandSkill03(List<GameObject> p)
+	public void CommandSkillBleed(List<GameObject> p)
 	{
 		string m = "Skill Bleed|";
 
@@ -275,7 +275,7 @@ public class Client : MonoBehaviour {
 
 		Send (m, reliableChannel);
 	}
-	public void CommandSkill04(List<GameObject> p)
+	public void CommandSkillSlow(List<GameObject> p)
 	{
 		string m = "Skill Slow|";
 
@@ -293,13 +293,13 @@ public class Client : MonoBehaviour {
 		Send (m, reliableChannel);
 
 	}
-	public void CommandSkill05()
+	public void CommandSkillStealth()
 	{
 		string m = "Skill Stealth";
 
 		Send (m, reliableChannel);
 	}
-	public void CommandStopSkill05()
+	public void CommandStopStealth()
 	{
 		string m = "Stop Stealth";
 
