@@ -62,8 +62,8 @@ public class Skill07_Bleed : MonoBehaviour {
     }
 
     public void return_target() {
-        Transform canvas = gameObject.transform.FindChild("Health/Background/Foreground");
-        canvas.gameObject.GetComponent<UnityEngine.UI.Image>().color = new Color(1f,0f,0f,1f);
+        Transform blood_bar = gameObject.transform.FindChild("Health/Background/Foreground");
+        blood_bar.gameObject.GetComponent<UnityEngine.UI.Image>().color = new Color(1f,0f,0f,1f);
         skillUpdate = Time.time;
         skill_time = Time.time;
         check_get_target = true;

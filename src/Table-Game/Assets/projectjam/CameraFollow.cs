@@ -28,10 +28,10 @@ public class CameraFollow : MonoBehaviour {
         }
         if (player != null)
         {
-            Vector3 temp2 = player.transform.position;
+            Vector3 camera_position = player.transform.position;
 
-            temp2.y = 60f;
-            gameObject.transform.position = temp2;
+            camera_position.y = 60f;
+            gameObject.transform.position = camera_position;
 
             if (isLocalPlayer)
                 getCameraObject();

@@ -46,38 +46,37 @@ public class PlayerCollision : MonoBehaviour
         if(coll.gameObject.tag == "Player")
         {
             float min_front_back = 100;
-            int player_array = 0;
+            int my_side = 0;
 
             //算出撞到哪個方向
-            int tempchildindex = gameObject.transform.childCount;
             for (int i = 0; i < 4; i++)
             {
                 if (Vector3.Distance(gameObject.transform.GetChild(i).gameObject.transform.position, coll.gameObject.transform.position) < min_front_back)
                 {
                     min_front_back = Vector3.Distance(gameObject.transform.GetChild(i).gameObject.transform.position, coll.gameObject.transform.position);
-                    player_array = i;
+                    my_side = i;
                 }
 
             }
-            if (player_array == 0)
+            if (my_side == 0)
             {
                 gameObject.GetComponent<PlayerSkillController>().interrupt_all_skills();
 
                 start_attack();
 
                 min_front_back = 100;
-                int collar = 0;
+                int other_side = 0;
 
                 for (int i = 0; i < 4; i++)
                 {
                     if (Vector3.Distance(coll.gameObject.transform.GetChild(i).gameObject.transform.position, gameObject.transform.position) < min_front_back)
                     {
                         min_front_back = Vector3.Distance(coll.gameObject.transform.GetChild(i).gameObject.transform.position, gameObject.transform.position);
-                        collar = i;
+                        other_side = i;
                     }
                 }
 
-                if (collar == 3)
+                if (other_side == 3)
                 {
 
                     print("back hit");
