@@ -16,10 +16,17 @@ public class ServerTests : IDisposable
 
     public ServerTests()
     {
+        server = StartServer();
+    }
+
+    // A fresh server scene on this test's port, started by one frame.
+    Server StartServer()
+    {
         Engine.Reset();
-        server = Scenes.ServerScene().GetComponent<Server>();
-        server.port = port;
+        Server s = Scenes.ServerScene().GetComponent<Server>();
+        s.port = port;
         Engine.Step();
+        return s;
     }
 
     public void Dispose()
@@ -105,9 +112,7 @@ public class ServerTests : IDisposable
         CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         try
         {
-            Engine.Reset();
-            Scenes.ServerScene().GetComponent<Server>().port = port;
-            Engine.Step();
+            StartServer();
             Movement();
         }
         finally { CultureInfo.CurrentCulture = before; }
